@@ -34,8 +34,8 @@ public class SMSSender
 			string host = "google.com";
 			Ping ping = new Ping();
 
-			// The timeout is 10 ms, so a slower reply counts as no connection.
-			PingReply reply = ping.Send(host, 10);
+			// The timeout is 1000 ms, so a slower reply counts as no connection.
+			PingReply reply = ping.Send(host, 1000);
 
 			return reply.Status == IPStatus.Success;
 		}

@@ -147,4 +147,12 @@ public class Tests
 		sender.stop_App();
 		Assert.Single(Rows("sms").Rows);
 	}
+
+	[Fact]
+	public void NoInternetWithoutGoogle()
+	{
+		File.Delete(DayLog(""));
+		Assert.False(new SMSSender().checkInternetConnection());
+		Assert.NotEmpty(File.ReadAllText(DayLog("")));
+	}
 }
