@@ -54,14 +54,18 @@ public class DataLog
 		}
 		catch (Exception ex)
 		{
-			strPrefix = "Error";
-			GeneralLog(ex.GetBaseException().ToString());
+			// A failed write of the Error log is not logged again, or this would recurse without end.
+			if (strPrefix != "Error")
+			{
+				strPrefix = "Error";
+				GeneralLog(ex.GetBaseException().ToString());
+			}
 		}
 	}
 
 	public void GeneralLog(string strLog)
 	{
-		strPrefix = "";
 		WriteLog(strLog);
+		strPrefix = "";
 	}
 }

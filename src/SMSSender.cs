@@ -102,7 +102,7 @@ public class SMSSender
 
 					try
 					{
-						WebClient vWebClient = new WebClient();
+						using WebClient vWebClient = new WebClient();
 						string vValue = "";
 						var vValue2 = Encoding.ASCII.GetBytes(vValue);
 						// An empty body is posted to the converter with the report link appended,

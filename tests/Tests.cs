@@ -56,12 +56,22 @@ public class Tests
 			Directory.Delete(Util.getApp("logPath"), true);
 		DataLog dl = new DataLog { strPrefix = "Test" };
 		dl.WriteLog("one");
-		dl.WriteLog("two");
+		dl.GeneralLog("two");
 		Assert.Equal(new[] { "one", "two" }, File.ReadAllLines(DayLog("Test   ")));
 		dl.GeneralLog("");
 		Assert.Equal("", File.ReadAllText(DayLog("")));
 		dl.GeneralLog("three");
 		Assert.Equal(new[] { "three" }, File.ReadAllLines(DayLog("")));
+		string logPath = Util.getApp("logPath");
+		ConfigurationManager.AppSettings.Set("logPath", "/dev/null/");
+		try
+		{
+			dl.GeneralLog("four");
+		}
+		finally
+		{
+			ConfigurationManager.AppSettings.Set("logPath", logPath);
+		}
 	}
 
 	[Fact]
@@ -70,7 +80,7 @@ public class Tests
 		Waiting();
 		Assert.Equal("1", new SMSSender().insertTinySMS());
 		Assert.Empty(Rows("sms").Rows);
-		Assert.EndsWith("****NO DATA FOUND****" + Environment.NewLine, File.ReadAllText(DayLog("")));
+		Assert.EndsWith("****NO DATA FOUND****" + Environment.NewLine, File.ReadAllText(DayLog("No Record(s) found   ")));
 	}
 
 	[Fact]
@@ -151,8 +161,8 @@ public class Tests
 	[Fact]
 	public void NoInternetWithoutGoogle()
 	{
-		File.Delete(DayLog(""));
+		File.Delete(DayLog("Internet   "));
 		Assert.False(new SMSSender().checkInternetConnection());
-		Assert.NotEmpty(File.ReadAllText(DayLog("")));
+		Assert.NotEmpty(File.ReadAllText(DayLog("Internet   ")));
 	}
 }

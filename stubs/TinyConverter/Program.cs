@@ -13,6 +13,9 @@ listener.Start();
 while (true)
 {
 	HttpListenerContext ctx = listener.GetContext();
+	// The listener has already answered 411 and closed a POST or PUT that has no Content-Length.
+	if (ctx.Response.StatusCode == 411)
+		continue;
 	string raw = ctx.Request.RawUrl;
 	int query = raw.IndexOf('?'), at = query < 0 ? -1 : raw.IndexOf("url=", query), id;
 	if (ctx.Request.HttpMethod == "POST" && at >= 0)
