@@ -34,6 +34,21 @@ public class Tests
 		}
 	}
 
+	// Runs action with the setting key set to value, then puts the setting back.
+	static void WithSetting(string key, string value, Action action)
+	{
+		string old = Util.getApp(key);
+		ConfigurationManager.AppSettings.Set(key, value);
+		try
+		{
+			action();
+		}
+		finally
+		{
+			ConfigurationManager.AppSettings.Set(key, old);
+		}
+	}
+
 	static DataTable Rows(string table)
 	{
 		return new DBmanager().GetDataTable("SELECT * FROM " + table);
@@ -62,16 +77,7 @@ public class Tests
 		Assert.Equal("", File.ReadAllText(DayLog("")));
 		dl.GeneralLog("three");
 		Assert.Equal(new[] { "three" }, File.ReadAllLines(DayLog("")));
-		string logPath = Util.getApp("logPath");
-		ConfigurationManager.AppSettings.Set("logPath", "/dev/null/");
-		try
-		{
-			dl.GeneralLog("four");
-		}
-		finally
-		{
-			ConfigurationManager.AppSettings.Set("logPath", logPath);
-		}
+		WithSetting("logPath", "/dev/null/", () => dl.GeneralLog("four"));
 	}
 
 	[Fact]
@@ -87,16 +93,7 @@ public class Tests
 	public void FailedBatchMarksEveryRow()
 	{
 		Waiting("L1", "Ann", "111", "L2", "Bob", "222");
-		string reportURL = Util.getApp("ReportURL");
-		ConfigurationManager.AppSettings.Set("ReportURL", null);
-		try
-		{
-			Assert.Null(new SMSSender().insertTinySMS());
-		}
-		finally
-		{
-			ConfigurationManager.AppSettings.Set("ReportURL", reportURL);
-		}
+		WithSetting("ReportURL", null, () => Assert.Null(new SMSSender().insertTinySMS()));
 		Assert.Equal(2, Rows("sms_tiny").Rows.Count);
 		AssertAllFailed();
 	}
@@ -105,16 +102,7 @@ public class Tests
 	public void RowWithoutShortLinkIsLeftOut()
 	{
 		Waiting("L1", "Ann", "111");
-		string tinyURL = Util.getApp("TinyConverterURL");
-		ConfigurationManager.AppSettings.Set("TinyConverterURL", "http://127.0.0.1:1/?url=");
-		try
-		{
-			Assert.Equal("1", new SMSSender().insertTinySMS());
-		}
-		finally
-		{
-			ConfigurationManager.AppSettings.Set("TinyConverterURL", tinyURL);
-		}
+		WithSetting("TinyConverterURL", "http://127.0.0.1:1/?url=", () => Assert.Equal("1", new SMSSender().insertTinySMS()));
 		AssertAllFailed();
 	}
 
