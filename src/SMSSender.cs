@@ -103,11 +103,9 @@ public class SMSSender
 					try
 					{
 						using WebClient vWebClient = new WebClient();
-						string vValue = "";
-						var vValue2 = Encoding.ASCII.GetBytes(vValue);
 						// An empty body is posted to the converter with the report link appended,
 						// and the response body becomes the short link.
-						var vResponseBytes = vWebClient.UploadData(tinyconverterURL + ReportURL, vValue2);
+						var vResponseBytes = vWebClient.UploadData(tinyconverterURL + ReportURL, new byte[0]);
 						var vResponseString = Encoding.ASCII.GetString(vResponseBytes);
 
 						SmsTemplate = SmsTemplate.Replace("PNAME", dtRecord.Rows[i]["pname"].ToString())
